@@ -1,0 +1,17 @@
+public class AndroidToast  {
+
+	public const int LENGTH_SHORT = 0;
+	public const int LENGTH_LONG  = 1;
+
+	public static void ShowToastNotification(string text) {
+		// The one-argument overload always uses LENGTH_SHORT (0).
+		ShowToastNotification(text, 0);
+	}
+
+
+	public static void ShowToastNotification(string text, int duration) {
+		AndroidNative.ShowToastNotification(text, duration);
+	}
+
+
+}
