@@ -105,7 +105,7 @@ public class GameManager : MonoSingleton<GameManager>
 
     public bool IsStereoSupported()
     {
-        return this.stereoMenu.GetDeviceType() != StereoDevice.None && AndroidNative.allowStereo();
+        return this.stereoMenu.GetDeviceType() != StereoDevice.sdUnknown && AndroidNative.allowStereo();
     }
 
     public void EnableStereo(bool enable)

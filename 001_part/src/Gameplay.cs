@@ -547,7 +547,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         rowsLeft = totalRows - totalRowsCompleted;
 
 
-        if (gridManager.State == GridState.Idle)
+        if (gridManager.State == GridState.Dormant)
         {
             player.SetCameraBackground();
             gridManager.DropVessel();

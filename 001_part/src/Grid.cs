@@ -321,7 +321,7 @@ public class Grid : MonoBehaviour
 				{
 						// Unlike SetSlot, this does not update the shared edge slot in the
 						// neighbouring grid.
-						slot[x, y] = (state == SlotState.SLOT_Empty) ? null : block;
+						slot[x, y] = (state == SlotState.Empty) ? null : block;
 				}
 		}
 		

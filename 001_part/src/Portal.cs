@@ -57,7 +57,7 @@ public class Portal : MonoBehaviour
     {
         if (timer > 1.2f)
         {            
-            GameManager.Instance.FadeOutScreen(0.8f, (int)ScreenState.Portal);
+            GameManager.Instance.FadeOutScreen(0.8f, (int)Layer.MainMenu);
             // Set Dormant at once so the fade is requested only once.
             State = PortalState.Dormant;
         }

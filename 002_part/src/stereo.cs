@@ -36,34 +36,6 @@ public enum Sense3DFormat {
 }
 	
 
-/// <summary>
-/// Byte sequences written to the device's control file for off, on and portrait. A null portrait
-/// means there is no portrait barrier state.
-/// </summary>
-class StereoDeviceDesc
-{
-	public int[] off;
-	public int[] on;
-	public int[] portrait;
-	public bool verticalInterlace;
-	public bool interlaceShift;
-	public bool invertPortraitShift;
-	public bool rotateShift;
-	public string file;
-
-	public StereoDeviceDesc(int[] off, int[] on, int[] portrait, bool vinter, bool ishift, bool invshift, bool rotshift, string file)
-	{
-		this.off = off;
-		this.on = on;
-		this.portrait = portrait;
-		this.verticalInterlace = vinter;
-		this.interlaceShift = ishift; 
-		this.invertPortraitShift = invshift;
-		this.rotateShift = rotshift;
-		this.file = file;
-	}
-}
-
 [Serializable]
 
 public class Stereo : MonoBehaviour {
