@@ -54,7 +54,7 @@ namespace UnityEngine
 			public Dictionary<string, string> strings = new Dictionary<string, string>();
 		}
 
-		private static string filePath = "playerprefs.json";
+		private static string filePath = "player.prefs.json";
 		private static Store store;
 
 		/// <summary>The stand-in's setting: the file the keys are saved to and read from.</summary>
