@@ -13,11 +13,20 @@ namespace Example
 	{
 		public const float Step = 1f / 30f;
 
-		/// <summary>Loads the game scene and runs its first frame, which brings up the main menu.</summary>
-		public Host()
+		/// <summary>
+		/// Loads the game scene and runs its first frame, which brings up the main menu. A test may
+		/// change the scene's values before it wakes.
+		/// </summary>
+		public Host(Action configure = null)
 		{
 			Engine.Reset();
-			Engine.LoadScene(GameScene.Build);
+			Engine.LoadScene(() => {
+				GameScene.Build();
+				if (configure != null)
+				{
+					configure();
+				}
+			});
 			Engine.Frame(Step);
 		}
 
