@@ -66,9 +66,10 @@ namespace UnityEngine
 		/// <summary>Destroys every object and forgets scenes, keys and the quit request.</summary>
 		public static void Reset()
 		{
-			foreach (GameObject go in Objects())
+			foreach (GameObject go in objects)
 			{
 				go.destroyed = true;
+				go.components.ForEach(c => c.destroyed = true);
 			}
 			objects.Clear();
 			pendingStart.Clear();
