@@ -60,6 +60,14 @@ namespace Tests
 			}
 		}
 
+		/// <summary>Waits for a falling shape, fills the rows it will land on and drops it.</summary>
+		public TestGame DropFilled()
+		{
+			WaitFor(() => Shape != null && Shape.State == ShapeState.Dropping);
+			FillUnderShape();
+			return Run("key UpArrow", "wait 1");
+		}
+
 		/// <summary>Puts a settled block from the pool into a grid slot.</summary>
 		public static Block Settle(Grid grid, int x, int y)
 		{
