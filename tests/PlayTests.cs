@@ -35,7 +35,7 @@ namespace Tests
 			Assert.Equal(x + 1, shape.slotCoord.x);
 			int[,] mask = shape.bitmask;
 			game.Run("key Z");
-			Assert.NotEqual(mask, shape.bitmask);
+			Assert.NotSame(mask, shape.bitmask); // turned (the O shape looks the same)
 			game.Run("hold DownArrow");
 			Assert.Equal(ShapeState.Boosting, shape.State);
 			game.Run("release DownArrow");

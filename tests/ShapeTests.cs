@@ -102,9 +102,11 @@ namespace Tests
 		{
 			TestGame game = new TestGame().Play();
 			game.Gameplay.RowsToComplete = 99; // no level-up bonus
-			game.FillUnderShape();
 			game.Run("hold DownArrow");
 			Assert.Equal(ShapeState.Boosting, game.Shape.State);
+			// One slot above its resting place, the rows it lands on are filled.
+			game.WaitFor(() => game.Shape.slotCoord.y == game.Shape.restCoord.y + 1);
+			game.FillUnderShape();
 			game.WaitFor(() => game.Gameplay.score > 0);
 			Assert.Equal(ShapeState.Boosting, game.Shape.LastState);
 			int rows = game.Gameplay.rowsCompleted;
