@@ -114,6 +114,7 @@ public class MainMenu : MonoSingleton<MainMenu>
 
 		if (bStartWorldSelect)
 		{
+			nextState = MenuState.WorldSelect;
 			DoCameraJump("PathToWorldSelect", PathDirection.Forwards);
 		}
 		else if (settings.inProgress != 0) {
