@@ -60,6 +60,27 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SidewaysDragMovesByItsLengthTapsTurnAndAFlickDrops()
+		{
+			TestGame game = new TestGame().Play();
+			Shape shape = game.Shape;
+			float x = shape.slotCoord.x;
+			// 100 pixels at 160 dpi is 1.59 cm: two steps of 0.7 cm.
+			game.Run("drag - 400 300 300 300 0.2");
+			Assert.Equal(x - 2, shape.slotCoord.x);
+			int[,] mask = shape.bitmask;
+			game.Run("tap - 100 240");
+			Assert.NotSame(mask, shape.bitmask);
+			// A tap on the pause button does not turn the shape.
+			mask = shape.bitmask;
+			game.Run("tap PauseButton 100 240");
+			Assert.Same(mask, shape.bitmask);
+			game.Run("wait 0.6", "tap ResumeButton", "drag - 400 300 400 150 0.1");
+			Assert.Equal(ShapeState.AtRest, shape.State);
+			Assert.Equal(ShapeState.InstantDrop, shape.LastState);
+		}
+
+		[Fact]
 		public void FullRowClearsWithItsCornerAndTheBlocksAboveDrop()
 		{
 			TestGame game = new TestGame().Play();
