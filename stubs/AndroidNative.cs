@@ -19,7 +19,6 @@ public static class AndroidNative
 
 public class CEvent
 {
-	public string name;
 	public object data;
 }
 
@@ -80,7 +79,7 @@ public class AndroidInAppPurchaseManager : Singletone<AndroidInAppPurchaseManage
 		{
 			return;
 		}
-		CEvent e = new CEvent { name = eventName, data = data };
+		CEvent e = new CEvent { data = data };
 		foreach (Action<CEvent> handler in listeners[eventName].ToArray())
 		{
 			handler(e);

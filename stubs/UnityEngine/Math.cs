@@ -16,7 +16,6 @@ namespace UnityEngine
 		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
 		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
 		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-		public override string ToString() { return "(" + x.ToString("0.00") + ", " + y.ToString("0.00") + ")"; }
 	}
 
 	public struct Vector3
@@ -222,14 +221,6 @@ namespace UnityEngine
 				}
 			}
 			return r;
-		}
-
-		public Vector3 MultiplyPoint(Vector3 p)
-		{
-			float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-			return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03,
-			                   m10 * p.x + m11 * p.y + m12 * p.z + m13,
-			                   m20 * p.x + m21 * p.y + m22 * p.z + m23) / w;
 		}
 	}
 
