@@ -207,7 +207,8 @@ namespace Example
 			return sb.ToString();
 		}
 
-		private static bool Covers(int[,] mask, Vector2 at, int x, int y)
+		/// <summary>Whether a mask with its top-left cell at a slot covers slot (x, y).</summary>
+		public static bool Covers(int[,] mask, Vector2 at, int x, int y)
 		{
 			int i = (int)at.y - y;
 			int j = x - (int)at.x;

@@ -94,20 +94,13 @@ namespace Tests
 					int y = (int)s.restCoord.y - i;
 					for (int x = 0; x < Grid.MaxSlotsX; x++)
 					{
-						if (s.grid.IsSlotEmpty(x, y) && !Covers(s, x, y))
+						if (s.grid.IsSlotEmpty(x, y) && !Host.Covers(s.bitmask, s.restCoord, x, y))
 						{
 							Settle(s.grid, x, y);
 						}
 					}
 				}
 			}
-		}
-
-		private static bool Covers(Shape s, int x, int y)
-		{
-			int i = (int)s.restCoord.y - y;
-			int j = x - (int)s.restCoord.x;
-			return i >= 0 && i < 4 && j >= 0 && j < 4 && s.bitmask[i, j] != 0;
 		}
 	}
 }

@@ -280,9 +280,7 @@ namespace UnityEngine
 		/// <summary>Copies an object with its components and children, as Object.Instantiate does.</summary>
 		internal static GameObject Clone(GameObject source, Transform parent)
 		{
-			loading++;
 			GameObject copy = new GameObject(source.name);
-			loading--;
 			copy.tag = source.tag;
 			copy.layer = source.layer;
 			copy.active = source.active;
