@@ -179,6 +179,7 @@ namespace Tests
 			Assert.Contains("text: You have a new high score!", game.Output);
 			game.Run("tap -", "wait 1");
 			Assert.Equal(777, Settings.Instance.highScores[0]);
+			Assert.Equal(777, PlayerPrefs.GetInt("highScore1"));
 			Assert.Equal(GameState.MainMenu, GameManager.Instance.State);
 			Assert.Equal(MenuState.WorldSelect, MainMenu.Instance.State);
 			Assert.Equal(new Vector3(-20f, 1f, -10f), MainMenu.Instance.menuCamera.transform.position);

@@ -798,8 +798,9 @@ public class Gameplay : MonoSingleton<Gameplay>
         hud.DismissScoreDisplay();
 
 
-        // Submit high score
+        // Submit high score, and keep it: the end-game save came before the submission.
         int position = settings.SubmitHighScore(score);
+        settings.SaveGame();
 
         // FadeAndExitGame waits each frame until the fade-out completes.
         State = PlayState.FadeAndExitGame;
