@@ -95,6 +95,8 @@ namespace Tests
 			Assert.StartsWith("screen: trial ended", game.Host.Show());
 			game.Run("tap PlayButton");
 			Assert.True(game.Host.Quit);
+			// The quit writes PlayerPrefs, and the stored date with them.
+			Assert.Contains(DateTime.Now.ToString("yyyy.MM.dd"), File.ReadAllText(PlayerPrefs.FilePath));
 		}
 
 		[Fact]

@@ -107,6 +107,8 @@ namespace UnityEngine
 		public static void Quit()
 		{
 			Engine.Broadcast("OnApplicationQuit");
+			// Unity writes PlayerPrefs when the app quits.
+			PlayerPrefs.Save();
 			Engine.QuitRequested = true;
 		}
 	}
