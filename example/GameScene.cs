@@ -128,9 +128,21 @@ namespace Example
 			     "BlockDisappear_05", "LevelUp");
 			Pool("MenuParticles", prefabRoot.transform, "HitGround", "ButtonTap");
 
+			// The player's camera rig: the camera turns round the vessel with its look-at target.
+			// It comes before Gameplay and the pause menu, so it gets a tap before they act on it.
+			Transform rig = Make("CameraRig", null, 0f, 2.5f, 0f).transform;
+			Camera playerCamera = MakeCamera("PlayerCamera", 0f, 3.5f, -7f);
+			playerCamera.transform.parent = rig;
+			playerCamera.gameObject.tag = "MainCamera";
+			playerCamera.enabled = false;
+			Player player = playerCamera.gameObject.AddComponent<Player>();
+			player.playerCamera = playerCamera;
+			player.lookAtTarget = rig;
+
 			// Managers
 			GameManager gameManager = Make<GameManager>("GameManager");
 			Gameplay gameplay = Make<Gameplay>("Gameplay");
+			gameplay.player = player;
 			Make<Scoring>("Scoring");
 			WorldManager worldManager = Make<WorldManager>("WorldManager");
 			worldManager.worlds = new List<WorldManager.WorldSetting>();
@@ -141,17 +153,6 @@ namespace Example
 				int worldNo = w;
 				Engine.RegisterScene("World" + (w + 1), () => BuildWorld(worldNo));
 			}
-
-			// The player's camera rig: the camera turns round the vessel with its look-at target.
-			Transform rig = Make("CameraRig", null, 0f, 2.5f, 0f).transform;
-			Camera playerCamera = MakeCamera("PlayerCamera", 0f, 3.5f, -7f);
-			playerCamera.transform.parent = rig;
-			playerCamera.gameObject.tag = "MainCamera";
-			playerCamera.enabled = false;
-			Player player = playerCamera.gameObject.AddComponent<Player>();
-			player.playerCamera = playerCamera;
-			player.lookAtTarget = rig;
-			gameplay.player = player;
 
 			// The vessel and its four grids: each grid's last column is the next grid's first.
 			GridManager gridManager = Make<GridManager>("Vessel", null, 0f, 3f, 0f);

@@ -17,9 +17,12 @@ namespace Tests
 			game.Run("tap PauseButton");
 			Assert.Equal(PlayState.Paused, game.Gameplay.State);
 			Assert.Equal(ShapeState.Paused, shape.State);
+			int[,] mask = shape.bitmask;
 			game.Run("wait 0.6", "tap ResumeButton");
 			Assert.Equal(PlayState.PlayGame, game.Gameplay.State);
 			Assert.Equal(ShapeState.Dropping, shape.State);
+			// The tap that resumes does not turn the shape.
+			Assert.Same(mask, shape.bitmask);
 
 			game.Run("key Escape", "wait 0.6", "tap RestartButton", "wait 1");
 			Assert.Equal(PlayState.WaitForConfirmation, game.Gameplay.State);
