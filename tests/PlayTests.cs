@@ -146,6 +146,7 @@ namespace Tests
 			Assert.Contains("text: A new world is unlocked", game.Output);
 			game.Run("tap -", "wait 2");
 			Assert.Equal(1, game.Gameplay.worldNo);
+			Assert.Equal(0, game.Gameplay.rowsCompleted);
 			Assert.Equal("World2Music", WorldManager.Instance.CurrentWorld.musicTrack);
 
 			game.Gameplay.worldNo = 4;
@@ -156,6 +157,8 @@ namespace Tests
 				game.DropFilled();
 			}
 			Assert.Equal(3, WorldManager.Instance.CurrentWorld.level.Count);
+			// Rows left count down the new level's five.
+			Assert.Equal(5 - game.Gameplay.rowsCompleted, game.Gameplay.rowsLeft);
 			Assert.Equal(PlayState.PlayGame, game.Gameplay.State);
 		}
 

@@ -130,6 +130,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         // worldNo is not reset, so LoadWorld picks up the world chosen by UnlockNextWorld.
         timer = 0f;
         levelNo = 0;
+        rowsCompleted = 0;
         score = 0;
         totalRowsCompleted = 0;
         totalRows = 0;
@@ -337,11 +338,11 @@ public class Gameplay : MonoSingleton<Gameplay>
         rowsCompleted += numCompleted;
         totalRowsCompleted += numCompleted;
 
-        // rowsLeft uses totalRows from the last calculation. The recalculation comes after
-        // CheckLevelUp, which can call AddNewLevel on the current world.
-        rowsLeft = totalRows - totalRowsCompleted;
+        // The total is worked out after CheckLevelUp, which can call AddNewLevel on the current
+        // world.
         CheckLevelUp();
         CalculateTotalRows();
+        rowsLeft = totalRows - totalRowsCompleted;
 
         if (worldNo >= 4)
         {
