@@ -162,6 +162,9 @@ namespace Example
 			sb.AppendLine("screen: game " + gameplay.State + ", world " + (gameplay.worldNo + 1)
 			              + (world != null ? " " + WorldManager.Instance.worlds[gameplay.worldNo].name : ""));
 			sb.AppendLine("score " + gameplay.score + "  level " + (gameplay.levelNo + 1) + "  rows left " + gameplay.rowsLeft);
+			// Grid g stands at -90 g degrees round the vessel; the view faces the one nearest its turn.
+			float turn = gameplay.player.lookAtTarget.rotation.eulerAngles.y;
+			sb.AppendLine("view faces grid " + ((int)Math.Round(-turn / 90f) % 4 + 4) % 4);
 			sb.Append(ShowGrids());
 			return sb.ToString();
 		}

@@ -41,21 +41,22 @@ namespace Tests
 			game.Run("release DownArrow");
 			Assert.Equal(ShapeState.Dropping, shape.State);
 
-			// Round the corner onto grid 1: the camera follows to its side of the vessel.
+			// Round the corner onto grid 1: the view turns to it, then follows the shape.
 			while (shape.grid.gridNo == 0)
 			{
 				game.Run("key RightArrow");
 			}
-			game.Run("wait 0.5");
+			game.Run("wait 1.5");
 			Assert.Equal(1, game.Grids.CurrentGrid.gridNo);
 			float angle = game.Grids.player.lookAtTarget.rotation.eulerAngles.y;
 			Assert.InRange(angle, 235f, 305f);
 			game.Run("key UpArrow");
 			Assert.Equal(ShapeState.AtRest, shape.State);
 
-			game.Run("wait 1", "key Period");
+			game.Run("wait 1", "key Period", "wait 1.1");
 			Assert.Equal(2, game.Grids.CurrentGrid.gridNo);
-			game.Run("wait 1.1", "key Comma");
+			Assert.InRange(game.Grids.player.lookAtTarget.rotation.eulerAngles.y, 135f, 225f);
+			game.Run("key Comma");
 			Assert.Equal(1, game.Grids.CurrentGrid.gridNo);
 		}
 

@@ -233,7 +233,7 @@ public class Shape : MonoBehaviour
 			grid = target;
 			while (gridManager.CurrentGrid != target)
 			{
-				gridManager.SwitchToNextGrid(direction);
+				gameplay.player.RotateView(direction);
 			}
 		}
 		SetSlotCoord(x, y);
