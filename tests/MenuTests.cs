@@ -43,6 +43,10 @@ namespace Tests
 			// A tap during the camera flight jumps to its end.
 			game.Run("tap OptionsButton", "tap -");
 			Assert.Equal(MenuState.Options, menu.State);
+			// Escape during the flight into Credits goes back to the options screen.
+			game.Run("tap CreditsButton", "wait 0.5", "key Escape");
+			Assert.Equal(MenuState.Options, menu.State);
+			Assert.Equal(new Vector3(20f, 1f, -10f), menu.menuCamera.transform.position);
 			game.Run("tap CreditsButton", "wait 3");
 			Assert.Equal(MenuState.Credits, menu.State);
 			Assert.Contains("text: Made by its developers", game.Output);
@@ -65,7 +69,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void SlidersSetTheVolumesAndBackSavesThem()
+		public void SlidersSetTheVolumesAndBackOrEscapeSavesThem()
 		{
 			string prefs = SavedPrefs(0.9f, 0, 0);
 			TestGame game = new TestGame(prefs).Run("tap OptionsButton", "wait 1.4");
@@ -77,9 +81,13 @@ namespace Tests
 			Assert.Equal(1f, Settings.Instance.sfxVolume);
 			game.Run("tap BackOptionsButton", "wait 1.4");
 
-			new TestGame(prefs);
+			game = new TestGame(prefs);
 			Assert.Equal(0f, Settings.Instance.musicVolume);
 			Assert.Equal(-0.6f, GameObject.Find("MusicSlider").transform.localPosition.x, 4);
+
+			game.Run("tap OptionsButton", "wait 1.4", "drag MusicSlider 400 300 800 300 0.3", "key Escape");
+			new TestGame(prefs);
+			Assert.Equal(1f, Settings.Instance.musicVolume);
 		}
 
 		[Fact]

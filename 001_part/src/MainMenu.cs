@@ -283,6 +283,7 @@ public class MainMenu : MonoSingleton<MainMenu>
 					DoCameraJump("PathToWorldSelect", PathDirection.Backwards);
 				break;
 			case MenuState.Options:
+				settings.SaveSettings();
 				nextState = MenuState.Main;
 				if (AreControlsActive)
 					DoCameraFly("PathToOptions", 1.33f, PathDirection.Backwards);
@@ -302,7 +303,7 @@ public class MainMenu : MonoSingleton<MainMenu>
 				if (AreControlsActive)
 					DoCameraFly("PathToCredits", 1.33f, PathDirection.Backwards);
 				else
-					DoCameraJump("PathToWorldSelect", PathDirection.Backwards);
+					DoCameraJump("PathToCredits", PathDirection.Backwards);
 				break;
 			case MenuState.HighScores:
 				highScores.Reset();
