@@ -23,6 +23,8 @@ namespace Tests
 			Assert.Same(left, grids[3].GetSlot(9, 4));
 			grids[0].EmptySlot(0, 4);
 			Assert.Null(grids[3].GetSlot(9, 4));
+			grids[0].UpdateSlot(right, SlotState.Empty);
+			Assert.Null(grids[1].GetSlot(0, 4));
 			// Off the grid counts as occupied, so shapes stop at the borders.
 			Assert.True(grids[0].IsSlotOccupied(-1, 4));
 			Assert.False(grids[0].IsValidSlot(10, 0));

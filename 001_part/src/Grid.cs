@@ -319,9 +319,8 @@ public class Grid : MonoBehaviour
 
 				if (IsValidSlot(x, y))
 				{
-						// Unlike SetSlot, this does not update the shared edge slot in the
-						// neighbouring grid.
-						slot[x, y] = (state == SlotState.Empty) ? null : block;
+						// Through SetSlot, so the shared edge slot in the neighbouring grid agrees.
+						SetSlot((state == SlotState.Empty) ? null : block, x, y);
 				}
 		}
 		
