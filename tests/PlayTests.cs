@@ -107,6 +107,12 @@ namespace Tests
 			Assert.Same(above, left.GetSlot(9, top + 1 - rows));
 			Assert.Null(shape.grid.GetSlot(0, top + 1));
 			Assert.Equal(shape.grid.GetPosition(0, top + 1 - rows), above.transform.position);
+
+			// Popups of two sizes that overlap: the older one is hidden, then the newer one.
+			Hud.Instance.BringInRowScore(5, "+3000", Vector3.zero);
+			Hud.Instance.BringInRowScore(3, "+300", Vector3.zero);
+			game.Run("wait 2");
+			Assert.All(Hud.Instance.rowScores, popup => Assert.False(popup.gameObject.activeSelf));
 		}
 
 		private static TestGame FinishWorld(TestGame game)

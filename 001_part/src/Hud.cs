@@ -266,9 +266,11 @@ public class Hud : MonoSingleton<Hud>
 		
 		rowScore.SetText(scoreText);
 		rowScore.transform.position = scorePos;
-		// Kept so Update can turn it and OnRowScoreFinished can hide it; a new popup before the
-		// last one finishes replaces this reference and the older one is hidden by whichever
-		// callback fires first.
+		// Kept so Update can turn it and OnRowScoreFinished can hide it. A new popup in another
+		// slot before the last one finishes hides the older one, which stops its animation and
+		// callback, so the callback always hides the popup that is kept here.
+		if (currentRowScore != null && currentRowScore != rowScore.gameObject)
+			currentRowScore.SetActive(false);
 		currentRowScore = rowScore.gameObject;
 		rowScore.gameObject.SetActive(true);
 		// Reset after activation so a reused popup restarts from its first frame instead of its
