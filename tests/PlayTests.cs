@@ -175,9 +175,11 @@ namespace Tests
 			TestGame game = new TestGame().Play();
 			Grid grid = game.Shape.grid;
 			game.Run("key UpArrow");
+			// Only O shapes come next. O is created at origin 3, so its cells in column 4 conflict.
+			typeof(ShapeManager).GetField("shapesQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ShapeManager.Instance, new System.Collections.Generic.List<int> { 3 });
 			for (int y = 19; y <= 22; y++)
 			{
-				for (int x = 1; x < Grid.MaxSlotsX - 1; x++)
+				for (int x = 1; x <= 4; x++)
 				{
 					TestGame.Settle(grid, x, y);
 				}

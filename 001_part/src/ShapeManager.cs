@@ -268,16 +268,17 @@ public class ShapeManager : MonoSingleton<ShapeManager>
 
 		int shape = isFirstShape ? GetFirstShape() : GetFromShapesQueue();
 
-		if (CanCreateShape(shape, 4, 22))
-		{
-			int[,] bitmask = Singleton<ShapeBitmask>.Instance.GetBitmask(shape, 0);
-			int leftBlockColumn = Singleton<ShapeBitmask>.Instance.GetLeftBlockColumn(bitmask);
-			// This places the bitmask's leftmost filled column at grid column 4. For example,
-			// leftBlockColumn 1 gives origin 3. If leftBlockColumn is above 4, the origin is 0.
-			int x = 4;
-			if (x < leftBlockColumn)
-				x = leftBlockColumn;
+		int[,] bitmask = Singleton<ShapeBitmask>.Instance.GetBitmask(shape, 0);
+		int leftBlockColumn = Singleton<ShapeBitmask>.Instance.GetLeftBlockColumn(bitmask);
+		// This places the bitmask's leftmost filled column at grid column 4. For example,
+		// leftBlockColumn 1 gives origin 3. If leftBlockColumn is above 4, the origin is 0.
+		int x = 4;
+		if (x < leftBlockColumn)
+			x = leftBlockColumn;
 
+		// Checked at the origin the shape is created at.
+		if (CanCreateShape(shape, x - leftBlockColumn, 22))
+		{
 			gridManager.DoRotation = true;
 			CurrentShape = CreatePredefinedShape(shape, x - leftBlockColumn, 22);
 		}
