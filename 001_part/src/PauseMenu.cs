@@ -159,6 +159,8 @@ public class PauseMenu : MonoSingleton<PauseMenu>
 	private void OnPauseMenuDismissed()
 	{
 		if (btnPressed == btnOptions) {
+			// Cleared first, so the dismiss started here does not open the options again when it ends.
+			btnPressed = null;
 			DismissPauseMenu(0.25f, 0f);
 			gameplay.BringInOptionsMenu ();
 		}
