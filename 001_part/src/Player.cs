@@ -210,7 +210,7 @@ public class Player : MonoBehaviour
 				}
 
 				// Left half of the screen rotates one way, right half the other.
-				if (gesture.Position.x < Screen.currentResolution.width/2f)
+				if (gesture.Position.x < Screen.width/2f)
 				{
 						if (shapeManager.CurrentShape != null)
 						{

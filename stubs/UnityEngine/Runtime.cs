@@ -125,12 +125,6 @@ namespace UnityEngine
 
 	public enum ScreenOrientation { Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
 
-	public struct Resolution
-	{
-		public int width;
-		public int height;
-	}
-
 	/// <summary>The screen's size and density, set by the host.</summary>
 	public static class Screen
 	{
@@ -138,11 +132,6 @@ namespace UnityEngine
 		public static int height = 480;
 		public static float dpi = 160f;
 		public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;
-
-		public static Resolution currentResolution
-		{
-			get { return new Resolution { width = width, height = height }; }
-		}
 	}
 
 	/// <summary>This host has no Java VM, so making a Java object throws, as it does off Android.</summary>
