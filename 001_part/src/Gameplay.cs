@@ -346,7 +346,7 @@ public class Gameplay : MonoSingleton<Gameplay>
 
         if (worldNo >= 4)
         {
-            hud.SetRowsLeft(rowsLeft, true,false);
+            hud.SetRowsLeft(rowsLeft, true,true);
         }
         else
         {

@@ -414,7 +414,7 @@ public class Hud : MonoSingleton<Hud>
 	public void BringInHighScores(int score, int[] inHighScores, int inNewScorePos, float delay = 0)
 	{
 		highScores.UpdateScores(inHighScores, inNewScorePos);
-		highScores.BringIn(0);
+		highScores.BringIn(delay);
 	}
 	
 	public void DismissHighScores(){
