@@ -21,6 +21,12 @@ public class Power3D : Interface3D
     mesh = new Mesh();
   }
 
+  virtual public void OnDestroy() {
+    // The material and mesh made in Awake go with the component.
+    Destroy(depthMaterial);
+    Destroy(mesh);
+  }
+
   override public void DoPreCull() {
     // Depth is only switched on when no depth mode is set, so a DepthNormals setup is kept and
     // picks the second shader pass.

@@ -38,6 +38,9 @@ public class Squashed3D : Interface3D
 
       GameObject.Destroy(otherCamera);
     }
+    // The material and mesh made in Awake go with the component.
+    Destroy(recomposeMaterial);
+    Destroy(mesh);
   }
 
   override public void DoPreCull() {

@@ -45,6 +45,11 @@ public class Standard3D : Interface3D
   virtual public void OnDestroy() {
     camera.ResetWorldToCameraMatrix();
     GameObject.Destroy(otherCamera);
+    // The materials and meshes made in Awake go with the component.
+    Destroy(clearMaterial);
+    Destroy(stripeMaterial);
+    Destroy(mesh);
+    Destroy(mesh2);
   }
 
   override public void DoPreCull() {

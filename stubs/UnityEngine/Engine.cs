@@ -264,7 +264,12 @@ namespace UnityEngine
 				objects.Remove(go);
 				return;
 			}
-			Component comp = (Component)obj;
+			if (!(obj is Component comp))
+			{
+				// An asset such as a material or a mesh is only marked destroyed.
+				obj.destroyed = true;
+				return;
+			}
 			if (comp is MonoBehaviour mb && mb.awoken)
 			{
 				Invoke(mb, "OnDestroy");
