@@ -4,8 +4,8 @@ public class AndroidToast  {
 	public const int LENGTH_LONG  = 1;
 
 	public static void ShowToastNotification(string text) {
-		// The one-argument overload always uses LENGTH_SHORT (0).
-		ShowToastNotification(text, 0);
+		// The one-argument overload always uses LENGTH_SHORT.
+		ShowToastNotification(text, LENGTH_SHORT);
 	}
 
 

@@ -135,7 +135,7 @@ public class Block : MonoBehaviour
         get
         {
             // True from row 18 upward.
-            return (int)Data.slotCoord.y > 17; 
+            return (int)Data.slotCoord.y > Grid.TopRow; 
         }
     }
 

@@ -71,8 +71,8 @@ public class Grid : MonoBehaviour
 				SavedGrid tmpGrid;
 				tmpGrid.height = MaxSlotsY;
 				tmpGrid.width = MaxSlotsX;
-				// 250 is MaxSlotsX * MaxSlotsY, stored row by row: index = y * 10 + x.
-				tmpGrid.blocks = new int[250];
+				// Stored row by row: index = y * MaxSlotsX + x.
+				tmpGrid.blocks = new int[MaxSlotsX * MaxSlotsY];
 				for (int y = 0; y < MaxSlotsY; y++)
 				{
 						for (int x = 0; x < MaxSlotsX; x++)

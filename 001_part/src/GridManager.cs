@@ -154,9 +154,9 @@ public class GridManager : MonoSingleton<GridManager>
 
         // Get the position offset between the shape and the block of lava underneath the vessel
         Vector3 posOffset = shape.GetCentreBottomOffset(); 
-        // Slot x times 0.2 gives the shape's offset along the grid, e.g. slot 2 with a 0.1 offset
+        // Slot x times SlotSize gives the shape's offset along the grid, e.g. slot 2 with a 0.1 offset
         // gives 0.5, below RotateLeftOffset, so the left-hand point is chosen.
-        float shapePos = (shape.slotCoord.x * 0.2f) + posOffset.x;
+        float shapePos = (shape.slotCoord.x * Grid.SlotSize) + posOffset.x;
 
         // Work out both the direction the player wants to rotate as well as the next available rotation index
         // for the player

@@ -128,7 +128,7 @@ public class MainMenu : MonoSingleton<MainMenu>
 			}
 		}
 		
-		gameManager.FadeInScreen (0.5f, 11);
+		gameManager.FadeInScreen (0.5f, (int)Layer.MainMenu);
 	}
 
 	public void EnableMainMenu(bool enable)
@@ -212,14 +212,14 @@ public class MainMenu : MonoSingleton<MainMenu>
 		Vector3 pos = gameManager.GetWorldPosition(menuCamera, gesture.Position, depth);
 		Transform prefab = PoolManager.Pools["MenuParticles"].prefabs["ButtonTap"];
 		ParticleSystem ps = PoolManager.Pools["MenuParticles"].Spawn(prefab.GetComponent<ParticleSystem>(), pos, button.transform.rotation);
-		ps.gameObject.layer = 11;
+		ps.gameObject.layer = (int)Layer.MainMenu;
 		
 		AudioController.Play("MenuButton");
 	}
 
 	private void WorldButtonTap(WorldSelect ws)
 	{
-		Vector3 offset = new Vector3(0, SliderEndX, 0.3f);
+		Vector3 offset = new Vector3(0, 0.8f, 0.3f);
 		portal.Initialise(ws.btnPlay.transform.TransformPoint(offset));
 		
 		iTween.ScaleTo(ws.btnPlay, iTween.Hash("scale", new Vector3(1.2f, 1.2f, 1f), "time", 0.1f, "easetype", iTween.EaseType.easeInOutQuad));
@@ -353,7 +353,7 @@ public class MainMenu : MonoSingleton<MainMenu>
 			yield return null;
 		}
 		
-		MonoSingleton<GameManager>.Instance.FadeOutScreen(1f, 11 );
+		MonoSingleton<GameManager>.Instance.FadeOutScreen(1f, (int)Layer.MainMenu );
 		yield return new WaitForSeconds(1f);
 		
 		if (tween) {

@@ -54,7 +54,7 @@ public class PauseMenu : MonoSingleton<PauseMenu>
 		Vector3 pos = gameManager.GetWorldPosition(hud.hudCamera, gesture.Position, depth + particleOffset);
 		Transform prefab = PoolManager.Pools["MenuParticles"].prefabs["ButtonTap"];
 		buttonFlash = PoolManager.Pools["MenuParticles"].Spawn(prefab.GetComponent<ParticleSystem>(), pos, button.transform.rotation);
-		buttonFlash.gameObject.layer = 16;
+		buttonFlash.gameObject.layer = (int)Layer.Hud;
 		buttonFlash.transform.parent = button.transform;
 		
 		AudioController.Play("MenuButton");
