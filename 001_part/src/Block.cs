@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using UnityEngine;
 using PathologicalGames;
 
@@ -174,7 +173,6 @@ public class Block : MonoBehaviour
     /// A struct, so copies of Data are separate values; changes must go through the Data field
     /// itself.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public struct BlockData
     {
         public Vector2 slotCoord;

@@ -244,10 +244,7 @@ public class Grid : MonoBehaviour
 	
 		public Vector3 GetPosition(int x, int y)
 		{
-				Vector3 v;
-				v = GetLocalPosition(x, y);
-
-				return transform.TransformPoint(v);
+				return transform.TransformPoint(GetLocalPosition(x, y));
 		}
 
 

@@ -78,7 +78,7 @@ public class PauseMenu : MonoSingleton<PauseMenu>
 
 	public void HandlePauseMenu(TapGesture gesture)
 	{
-		if ((bool)gesture.Selection) {
+		if (gesture.Selection) {
 			btnPressed = gesture.Selection;
 			AnimateButtonTap(gesture, -0.5f);
 		} else {

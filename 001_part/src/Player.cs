@@ -100,7 +100,7 @@ public class Player : MonoBehaviour
 								isBoosting = true;
 						}
 						
-						if (Input.GetKeyUp(KeyCode.DownArrow) && isBoosting && isBoosting == true)
+						if (Input.GetKeyUp(KeyCode.DownArrow) && isBoosting)
 						{
 								currShape.StopBoost();
 								isBoosting = false;

@@ -41,7 +41,7 @@ public class Power3D : Interface3D
       int lines = (int)(!meshDirection ? camera.pixelHeight : camera.pixelWidth);
       Position3D position = delegate(int line) {
         float width = 2.0f / lines;
-        float y = (float)line * width - 1.0f;
+        float y = line * width - 1.0f;
         // Even lines get z of -1 and odd lines 1, so the shader can tell the two eyes apart per
         // stripe.
         return new Vector3(y, y + width, (line & 1) == 0 ? -1 : 1);

@@ -92,8 +92,8 @@ public class Standard3D : Interface3D
       };
       UV3D uv = delegate(int line) { return new Rect(0, 0, 1, 1); };
       // Each mesh holds half the lines; with an odd line count the last line is in neither.
-      MakeStripeMesh((int)(lines / 2), meshDirection, mesh, position, uv);
-      MakeStripeMesh((int)(lines / 2), meshDirection, mesh2, position2, uv);
+      MakeStripeMesh(lines / 2, meshDirection, mesh, position, uv);
+      MakeStripeMesh(lines / 2, meshDirection, mesh2, position2, uv);
     }
   }
 
