@@ -8,8 +8,8 @@ public class GameManager : MonoSingleton<GameManager>
     private Gameplay gameplay;
 
     private GameObject cameraFadeObj;
-    private Stereo stereoPlayer;
     private Stereo stereoMenu;
+    private Stereo stereoPlayer;
     private Stereo stereoHUD;
 
     public GameObject mainMenuObject;
@@ -38,8 +38,8 @@ public class GameManager : MonoSingleton<GameManager>
         this.menu = MainMenu.Instance;
         this.gameplay = Gameplay.Instance;
 
-        this.stereoPlayer = this.menu.menuCamera.GetComponent<Stereo>();
-        this.stereoMenu = this.gameplay.player.playerCamera.GetComponent<Stereo>();
+        this.stereoMenu = this.menu.menuCamera.GetComponent<Stereo>();
+        this.stereoPlayer = this.gameplay.player.playerCamera.GetComponent<Stereo>();
         this.stereoHUD = Hud.Instance.hudCamera.GetComponent<Stereo>();
 
         this.cameraFadeObj = iTween.CameraFadeAdd();
@@ -105,25 +105,25 @@ public class GameManager : MonoSingleton<GameManager>
 
     public bool IsStereoSupported()
     {
-        return this.stereoMenu.GetDeviceType() != StereoDevice.sdUnknown && AndroidNative.allowStereo();
+        return this.stereoPlayer.GetDeviceType() != StereoDevice.sdUnknown && AndroidNative.allowStereo();
     }
 
     public void EnableStereo(bool enable)
     {
-        this.stereoPlayer.SetStereo(enable);
         this.stereoMenu.SetStereo(enable);
+        this.stereoPlayer.SetStereo(enable);
         this.stereoHUD.SetStereo(enable);
     }
 
     public void UpdateStereoSettings(float separation, float focusNear, float focusFar)
     {
-        this.stereoMenu.separation = separation;
-        this.stereoMenu.focusZNear = focusNear;
-        this.stereoMenu.focusZFar = focusFar;
-
         this.stereoPlayer.separation = separation;
         this.stereoPlayer.focusZNear = focusNear;
         this.stereoPlayer.focusZFar = focusFar;
+
+        this.stereoMenu.separation = separation;
+        this.stereoMenu.focusZNear = focusNear;
+        this.stereoMenu.focusZFar = focusFar;
     }
 
     #endregion

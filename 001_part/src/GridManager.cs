@@ -121,7 +121,7 @@ public class GridManager : MonoSingleton<GridManager>
 
         // Runs whatever the state, so rotation requests are still serviced while rows clear or
         // drop.
-        UpdateRotatationAroundVessel();
+        UpdateRotationAroundVessel();
     }
 
     public void DropVessel()
@@ -142,7 +142,7 @@ public class GridManager : MonoSingleton<GridManager>
 
     // Calculate the intended direction the player wants to rotate around the Vessel based on the slot location
     // of the current shape being controller
-    private void UpdateRotatationAroundVessel()
+    private void UpdateRotationAroundVessel()
     {
         Shape shape = shapeManager.CurrentShape;
         // One rotation per request: DoRotation is cleared once a rotation is issued, and requests
